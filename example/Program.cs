@@ -1,7 +1,7 @@
 using System;
 using static BambookCore;
 
-/// Packs the folder args[ 1 ], adds it as a book to the reader at args[ 0 ] and lists the books.
+/// Packs folder args[ 1 ], adds it as a book to the reader at args[ 0 ], lists the books.
 string snb = args[ 1 ].TrimEnd( '/' ) + ".snb";
 uint conn = 0;
 var info = new DeviceInfo();

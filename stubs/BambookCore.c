@@ -1,4 +1,4 @@
-/// Stand-in for the native BambookCore.dll and the reader that it drives: one reader, in memory, at
+/// Stand-in for the native BambookCore.dll and the reader it drives: one reader, in memory, at
 /// any address. The build makes BambookCore.dll.so of it.
 #define _GNU_SOURCE
 #include <ftw.h>
@@ -30,7 +30,7 @@ typedef struct
 
 typedef void ( *TransCallback )( int status, unsigned progress, void *userData );
 
-/// Handle h's state at states[ h - 1 ]; the private books, and the next one to list.
+/// Handle h's state at states[ h - 1 ]; the books, and the next to list.
 static char *states;
 static unsigned count, lastId;
 static struct

@@ -11,7 +11,7 @@ public class BambookCoreTests
 	string dir = Directory.CreateTempSubdirectory().FullName, reports = "";
 	PrivBookInfo book;
 
-	/// Connects, packs a folder holding sub/page into dir.snb, and adds that as a book.
+	/// Connects, packs dir holding sub/page into dir.snb, and adds it as a book.
 	public BambookCoreTests()
 	{
 		BambookConnect( "localhost", 0, ref conn );
@@ -37,6 +37,7 @@ public class BambookCoreTests
 		BambookDisconnect( conn );
 		BambookGetConnectStatus( conn, ref state );
 		Assert.Equal( BambookConnState.disconnected, state );
+		Assert.Equal( BambookResult.disconnected, BambookDisconnect( conn ) );
 		Assert.Equal( BambookResult.invalidHandle, BambookDisconnect( 0 ) );
 	}
 

@@ -1,5 +1,4 @@
-/// Stand-in for the native BambookCore.dll and the reader it drives: one reader, in memory, at
-/// any address. The build makes BambookCore.dll.so of it.
+/// Stand-in for the native BambookCore.dll and the reader it drives: one reader, in memory.
 #define _GNU_SOURCE
 #include <ftw.h>
 #include <stdio.h>
@@ -25,7 +24,7 @@ typedef struct
 typedef struct
 {
 	unsigned cbSize;
-	char bookGuid[ 20 ], bookName[ 40 ], bookAuthor[ 80 ], bookAbstract[ 256 ];
+	char bookGuid[ 20 ], bookName[ 40 ];
 } PrivBookInfo;
 
 typedef void ( *TransCallback )( int status, unsigned progress, void *userData );
@@ -154,7 +153,6 @@ int BambookPackSnbFromDir( const char *snbName, const char *rootDir )
 	return nftw( rootDir, packFile, 16, 0 ) | fclose( out ) ? ioError : succeed;
 }
 
-/// With no relativePath and no outputName, it only verifies.
 int BambookUnpackFileFromSnb( const char *snbName, const char *relativePath, const char *outputName )
 {
 	char *buf, *data;
@@ -243,8 +241,7 @@ int BambookReplacePrivBook( unsigned hConn, const char *pszSnbFile, const char *
 
 int BambookDeletePrivBook( unsigned hConn, const char *lpszBookID )
 {
-	int at;
-	int result = find( hConn, lpszBookID, &at );
+	int at, result = find( hConn, lpszBookID, &at );
 	if ( !result )
 	{
 		free( books[ at ].data );

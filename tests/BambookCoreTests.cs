@@ -2,9 +2,6 @@ using System.IO;
 using Xunit;
 using static BambookCore;
 
-/// The stand-in holds one reader for the process, so no two tests run at once.
-[ assembly: CollectionBehavior( DisableTestParallelization = true ) ]
-
 public class BambookCoreTests
 {
 	uint conn;
@@ -47,9 +44,11 @@ public class BambookCoreTests
 		var info = new DeviceInfo();
 		BambookGetDeviceInfo( conn, ref info );
 		long spare = info.spareVolume + new FileInfo( dir + ".snb" ).Length;
-		BambookDeletePrivBook( conn, Last() );
+		string id = Last();
+		BambookDeletePrivBook( conn, id );
 		BambookGetDeviceInfo( conn, ref info );
 		Assert.Equal( spare, info.spareVolume );
+		Assert.NotEqual( id, Last() );
 		Assert.NotEqual( 0, info.sn[ 0 ] * info.firmwareVersion[ 0 ] );
 	}
 
@@ -69,14 +68,6 @@ public class BambookCoreTests
 		BambookReplacePrivBook( conn, dir + "/new.snb", id, null, 0 );
 		Assert.Equal( id, Last() );
 		Assert.StartsWith( "new\0", new string( book.bookName ) );
-	}
-
-	[ Fact ]
-	public void DeletedBookLeavesTheList()
-	{
-		string id = Last();
-		BambookDeletePrivBook( conn, id );
-		Assert.NotEqual( id, Last() );
 	}
 
 	[ Fact ]

@@ -52,7 +52,7 @@ public class BambookCore
 		public static extern BambookResult BambookVerifySnbFile( string snbName );
 
 	[ DllImport( "BambookCore.dll" ) ]
-		public static extern BambookResult BambookGetErrorString( uint nCode );
+		public static extern IntPtr BambookGetErrorString( uint nCode );
 
 	/// <summary>
 	/// The private constructor leaves only the static members usable.

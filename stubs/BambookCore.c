@@ -255,3 +255,19 @@ int BambookFetchPrivBook( unsigned hConn, const char *lpszBookID, const char *lp
 	int at;
 	return find( hConn, lpszBookID, &at ) ?: report( pCallbackFunc, save( lpszFilePath, books[ at ].data, books[ at ].size ), userData );
 }
+
+/// Keys 0 to 24 go to the reader's screen: here, stderr.
+int BambookKeyPress( unsigned hConn, unsigned key )
+{
+	int result = check( hConn ) ?: key > 24 ? parameterError : succeed;
+	if ( !result )
+		fprintf( stderr, "key %u\n", key );
+	return result;
+}
+
+const char *BambookGetErrorString( unsigned nCode )
+{
+	static const char *texts[] = { "failed", "not implemented", "disconnected", "parameter error", "timeout",
+		"invalid handle", "invalid file", "invalid folder", "unknown code", "busy", "end of file", "io error", "file not in pack" };
+	return !nCode ? "succeeded" : nCode - 1001 < 13 ? texts[ nCode - 1001 ] : "unknown code";
+}

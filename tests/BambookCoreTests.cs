@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.InteropServices;
 using Xunit;
 using static BambookCore;
 
@@ -85,5 +86,14 @@ public class BambookCoreTests
 		Assert.Equal( "page", File.ReadAllText( dir + "/out" ) );
 		File.WriteAllBytes( dir + "/out", File.ReadAllBytes( dir + ".snb" )[ ..^1 ] );
 		Assert.Equal( BambookResult.invalidFile, BambookVerifySnbFile( dir + "/out" ) );
+	}
+
+	[ Fact ]
+	public void KeyPastInteractGivesTheParameterErrorText()
+	{
+		Assert.Equal( BambookResult.succeed, BambookKeyPress( conn, BambookKey.BBKeyInteract ) );
+		var result = ( uint )BambookKeyPress( conn, BambookKey.BBKeyInteract + 1 );
+		Assert.Equal( "parameter error", Marshal.PtrToStringAnsi( BambookGetErrorString( result ) ) );
+		Assert.Equal( "unknown code", Marshal.PtrToStringAnsi( BambookGetErrorString( 1009 ) ) );
 	}
 }

@@ -172,12 +172,12 @@ public class BambookCore
 		public char[] bookGuid;					///< 书籍的唯一标识。字符串编码为 ASCII ，字符串结束语为 '\0'
 
 		[ MarshalAs( UnmanagedType.ByValArray, SizeConst = 40 ) ]
-		public char[] bookName;					///< 书籍名称。字符串编码为 UTF-8 ，字符串结束符为 '\0'
+		public byte[] bookName;					///< 书籍名称。字符串编码为 UTF-8 ，字符串结束符为 '\0'
 
 		[ MarshalAs( UnmanagedType.ByValArray, SizeConst = 80 ) ]
-		public char[] bookAuthor;				///< 作者姓名。字符串编码为 UTF-8 ，字符串结束符为 '\0'
+		public byte[] bookAuthor;				///< 作者姓名。字符串编码为 UTF-8 ，字符串结束符为 '\0'
 
 		[ MarshalAs( UnmanagedType.ByValArray, SizeConst = 256 ) ]
-		public char[] bookAbstract;				///< 简介。字符串编码为 UTF-8 ，字符串结束符为 '\0'
+		public byte[] bookAbstract;				///< 简介。字符串编码为 UTF-8 ，字符串结束符为 '\0'
 	}
 }

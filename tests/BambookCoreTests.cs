@@ -57,7 +57,7 @@ public class BambookCoreTests
 	public void AddedBookIsListedByName()
 	{
 		Last();
-		Assert.Equal( Path.GetFileName( dir ), new string( book.bookName ).Trim( '\0' ) );
+		Assert.Equal( Path.GetFileName( dir ), System.Text.Encoding.UTF8.GetString( book.bookName ).Trim( '\0' ) );
 		Assert.Equal( "transfering 0 7;done 100 7;", reports );
 	}
 
@@ -65,10 +65,10 @@ public class BambookCoreTests
 	public void ReplacedBookKeepsItsId()
 	{
 		string id = Last();
-		File.Copy( dir + ".snb", dir + "/new.snb" );
-		BambookReplacePrivBook( conn, dir + "/new.snb", id, null, 0 );
+		File.Copy( dir + ".snb", dir + "/é" );
+		BambookReplacePrivBook( conn, dir + "/é", id, null, 0 );
 		Assert.Equal( id, Last() );
-		Assert.StartsWith( "new\0", new string( book.bookName ) );
+		Assert.Equal( "é\0"u8, book.bookName[ ..3 ] );
 	}
 
 	[ Fact ]

@@ -269,5 +269,5 @@ const char *BambookGetErrorString( unsigned nCode )
 {
 	static const char *texts[] = { "failed", "not implemented", "disconnected", "parameter error", "timeout",
 		"invalid handle", "invalid file", "invalid folder", "unknown code", "busy", "end of file", "io error", "file not in pack" };
-	return !nCode ? "succeeded" : nCode - 1001 < 13 ? texts[ nCode - 1001 ] : "unknown code";
+	return !nCode ? "succeeded" : nCode - fail < 13 ? texts[ nCode - fail ] : "unknown code";
 }
